@@ -119,6 +119,7 @@ public static class ConfiguracionesSwagger
                 options.IgnoreObsoleteProperties();
 
                 options.OperationFilter<FiltroDeOperacionVerificaAutorizacion>();
+                options.OperationFilter<DocIDbConnectionFilter>();
             }
         );
 

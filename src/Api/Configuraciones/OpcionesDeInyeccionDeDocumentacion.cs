@@ -428,6 +428,9 @@ public class OpcionesDeInyeccionDeDocumentacion : IOpcionesDeInyeccion, IOpcione
             {
                 return;
             }
+
+            // The application's documentation step reads these same options.
+            p_servicios.AddSingleton(Microsoft.Extensions.Options.Options.Create(opciones));
             
             //añadimos  generación de openapi al api
             p_servicios.AddSwaggerGen(p_opcionesDeSwaggerGen =>

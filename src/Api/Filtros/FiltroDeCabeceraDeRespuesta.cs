@@ -141,6 +141,6 @@ public class FiltroDeCabeceraDeRespuesta : IOperationFilter
 
         // Every other type is described as an object whose properties are built recursively from
         // the property types.
-        return new OpenApiSchema { Type = JsonSchemaType.Object, Properties = p_tipo.GetProperties(System.Reflection.BindingFlags.Public).ToDictionary(p => p.Name, p => DameSchemaOpenApi(p.PropertyType)) };
+        return new OpenApiSchema { Type = JsonSchemaType.Object, Properties = p_tipo.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance).ToDictionary(p => p.Name, p => DameSchemaOpenApi(p.PropertyType)) };
     }
 }

@@ -10,13 +10,13 @@ public class FiltroDeOperacionEliminaTipoDeContenidoTexto:IOperationFilter
 {
     /// <summary>
     /// Removes the text/plain media type from every response so that only the other formats are
-    /// documented.
+    /// documented. Responses without content are passed over.
     /// </summary>
     public void Apply(OpenApiOperation operation, OperationFilterContext context)
     {
         foreach (var (_, v_respuesta) in operation.Responses)
         {
-            foreach (var v_parTipoContenido in v_respuesta.Content.Where(p=>p.Key=="text/plain"))
+            foreach (var v_parTipoContenido in v_respuesta.Content?.Where(p=>p.Key=="text/plain") ?? [])
             {
                 // Each match is removed while Content is still being enumerated with Where.
                 v_respuesta.Content.Remove(v_parTipoContenido);

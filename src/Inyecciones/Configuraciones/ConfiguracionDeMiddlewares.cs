@@ -5,6 +5,31 @@ using static Dalrazo.Mvc.Configuraciones.OpcionesDeConfiguracionDeMiddlewares;
 namespace Dalrazo.Inyecciones.Configuraciones;
 public static class ConfiguracionDeMiddlewares
 {
+    public static void ConfiguraMiddlewares(this IApplicationBuilder p_aplicacion, Dalrazo.Mvc.Configuraciones.OpcionesDeConfiguracionDeMiddlewares p_opciones)
+    {
+        p_opciones.Configura(p_aplicacion);
+    }
+
+    public static void ConfiguraMiddlewares(this IApplicationBuilder p_aplicacion, ProveedorDeOpcionesDeConfiguracion p_opciones)
+    {
+        p_aplicacion.ConfiguraMiddlewares(p_opciones.Middlewares());
+    }
+
+    /// <summary>
+    /// Returns the stored middleware options, creating and storing new ones first if absent, so all
+    /// callers share one instance.
+    /// </summary>
+    public static Dalrazo.Mvc.Configuraciones.OpcionesDeConfiguracionDeMiddlewares Middlewares(this ProveedorDeOpcionesDeConfiguracion p_proveedor)
+    {
+        var v_opciones = p_proveedor.Dame<Dalrazo.Mvc.Configuraciones.OpcionesDeConfiguracionDeMiddlewares>();
+        if (v_opciones == null)
+        {
+            v_opciones = new Dalrazo.Mvc.Configuraciones.OpcionesDeConfiguracionDeMiddlewares();
+            p_proveedor.Asigna(v_opciones);
+        }
+        return v_opciones;
+    }
+
     /// <summary>
     /// Registers the batching step. The position is only kept on the entry; this class does not use
     /// it.
