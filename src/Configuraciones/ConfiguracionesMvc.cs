@@ -9,13 +9,13 @@ using Dalrazo.Mvc.Servicios.Logs;
 namespace Dalrazo.Configuraciones
 {
     /// <summary>
-    /// Middleware steps of the API pipeline that ConfiguracionesGenerales.ConfiguraMiddlewaresApi
-    /// adds, and the options they read.
+    /// Pasos del pipeline del api que añade ConfiguracionesGenerales.ConfiguraMiddlewaresApi, y las
+    /// opciones que leen.
     /// </summary>
     public static class ConfiguracionesMvc
     {
         /// <summary>
-        /// When PermitirHttp is true, the pipeline adds neither HSTS nor the HTTPS redirect.
+        /// Con PermitirHttp a true, el pipeline no añade ni HSTS ni la redirección a HTTPS.
         /// </summary>
         public class OpcionesRedireccionHttps
         {
@@ -23,8 +23,8 @@ namespace Dalrazo.Configuraciones
         }
 
         /// <summary>
-        /// Writes one log line a request, once it has been answered, with its method, path,
-        /// matched endpoint (if any) and status code.
+        /// Escribe una línea de log por petición, una vez respondida, con su método, ruta, endpoint
+        /// encontrado (si lo hay) y código de estado.
         /// </summary>
         public static WebApplication UsaLoggingDeEndpoints(this WebApplication p_app)
         {
@@ -47,8 +47,8 @@ namespace Dalrazo.Configuraciones
         }
 
         /// <summary>
-        /// An exception thrown further down the pipeline is logged and answered with status 500 and
-        /// a ProblemDetails body whose detail is the exception's message.
+        /// Una excepción lanzada más adelante en el pipeline se registra y se responde con estado 500
+        /// y un cuerpo ProblemDetails cuyo detalle es el mensaje de la excepción.
         /// </summary>
         public static WebApplication UsaExcepcionesControladas(this WebApplication p_app)
         {
@@ -75,7 +75,7 @@ namespace Dalrazo.Configuraciones
         }
 
         /// <summary>
-        /// Maps the API's controllers by their attribute routes.
+        /// Enruta los controladores del api por sus rutas de atributo.
         /// </summary>
         public static WebApplication UsaEnrutadoAMedida(this WebApplication p_app)
         {
@@ -85,8 +85,8 @@ namespace Dalrazo.Configuraciones
         }
 
         /// <summary>
-        /// Sets the request's culture from the request (Accept-Language among others), es-ES by
-        /// default and es-ES or en-GB otherwise, and writes it to the Content-Language header.
+        /// Asigna la cultura de la petición a partir de la propia petición (Accept-Language, entre
+        /// otros): es-ES por defecto, es-ES o en-GB si no, y la escribe en la cabecera Content-Language.
         /// </summary>
         public static WebApplication UsaLocalizacionDeIdiomas(this WebApplication p_app)
         {
@@ -105,8 +105,8 @@ namespace Dalrazo.Configuraciones
         }
 
         /// <summary>
-        /// Runs after routing and fully decodes the route values, so "A%2FB", which routing leaves
-        /// encoded, reaches the action as "A/B".
+        /// Se ejecuta tras el enrutado y decodifica del todo los valores de ruta, de modo que "A%2FB",
+        /// que el enrutado deja codificado, llega a la acción como "A/B".
         /// </summary>
         public static WebApplication UsaDecodingCompleto(this WebApplication p_app)
         {

@@ -39,10 +39,10 @@ public static class Anfitrion
     /// The builder way: general services, versioning and Swagger, then what the test adds, then the
     /// whole pipeline of ConfiguraMiddlewaresApi.
     /// </summary>
-    public static async Task<WebApplication> ApiAsync(Action<ConfiguracionesSwagger.OpcionesSwagger>? p_swagger = null, Action<WebApplicationBuilder>? p_servicios = null, Action<ConfiguracionesGenerales.OpcionesMiddlewares>? p_middlewares = null, bool p_permitirHttp = true)
+    public static async Task<WebApplication> ApiAsync(Action<ConfiguracionesSwagger.OpcionesSwagger>? p_swagger = null, Action<WebApplicationBuilder>? p_servicios = null, Action<ConfiguracionesGenerales.OpcionesMiddlewares>? p_middlewares = null)
     {
         var v_builder = Constructor();
-        v_builder.ConfiguraServiciosGenerales(o => o.PermitirHttp = p_permitirHttp);
+        v_builder.ConfiguraServiciosGenerales(o => o.PermitirHttp = true);
         v_builder.ConfiguraVersionado();
         v_builder.ConfiguraSwagger(p_swagger);
         p_servicios?.Invoke(v_builder);

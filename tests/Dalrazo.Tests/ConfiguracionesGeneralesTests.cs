@@ -11,16 +11,22 @@ namespace Dalrazo.Tests;
 
 public class ConfiguracionesGeneralesTests
 {
-    [Fact]
-    public async Task PermitirHttp_SirveHttp_YSinElRedirigeAHttps()
+    [Theory]
+    [InlineData(true, HttpStatusCode.OK)]
+    [InlineData(false, HttpStatusCode.TemporaryRedirect)]
+    public async Task ConPermitirHttpSeSirveHttp_YSinElSeRedirigeAHttps(bool p_permitirHttp, HttpStatusCode p_esperado)
     {
-        await using var v_http = await Anfitrion.ApiAsync();
-        Assert.Equal(HttpStatusCode.OK, (await v_http.GetTestClient().GetAsync("/pedidos/1")).StatusCode);
+        var v_builder = Anfitrion.Constructor();
+        v_builder.Configuration["https_port"] = "443";
+        v_builder.ConfiguraServiciosGenerales(o => o.PermitirHttp = p_permitirHttp);
+        await using var v_app = v_builder.Build();
+        v_app.ConfiguraMiddlewaresApi(o => o.DeshabilitarSwagger = true);
+        await v_app.StartAsync();
 
-        await using var v_https = await Anfitrion.ApiAsync(p_servicios: b => b.Configuration["https_port"] = "443", p_permitirHttp: false);
-        var v_respuesta = await v_https.GetTestClient().GetAsync("/pedidos/1");
-        Assert.Equal(HttpStatusCode.TemporaryRedirect, v_respuesta.StatusCode);
-        Assert.Equal("https://localhost/pedidos/1", v_respuesta.Headers.Location!.ToString());
+        var v_respuesta = await v_app.GetTestClient().GetAsync("/pedidos/1");
+
+        Assert.Equal(p_esperado, v_respuesta.StatusCode);
+        Assert.Equal(p_permitirHttp ? null : "https://localhost/pedidos/1", v_respuesta.Headers.Location?.ToString());
     }
 
     [Fact]

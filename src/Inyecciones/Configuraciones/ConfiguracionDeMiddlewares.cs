@@ -16,8 +16,8 @@ public static class ConfiguracionDeMiddlewares
     }
 
     /// <summary>
-    /// Returns the stored middleware options, creating and storing new ones first if absent, so all
-    /// callers share one instance.
+    /// Retorna las opciones de middlewares guardadas en el proveedor; si no hay ninguna, crea y guarda
+    /// unas nuevas antes, de modo que todas las llamadas comparten la misma instancia.
     /// </summary>
     public static Dalrazo.Mvc.Configuraciones.OpcionesDeConfiguracionDeMiddlewares Middlewares(this ProveedorDeOpcionesDeConfiguracion p_proveedor)
     {
