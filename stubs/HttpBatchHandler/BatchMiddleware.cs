@@ -34,9 +34,10 @@ internal sealed class BatchMiddleware(RequestDelegate next, BatchMiddlewareOptio
             return;
         }
 
-        if (!MediaTypeHeaderValue.TryParse(context.Request.ContentType, out var contentType)
-            || !contentType.MediaType.Equals("multipart/mixed", StringComparison.OrdinalIgnoreCase)
-            || HeaderUtilities.RemoveQuotes(contentType.Boundary).Length == 0)
+        MediaTypeHeaderValue.TryParse(context.Request.ContentType, out var contentType);
+        var requestBoundary = HeaderUtilities.RemoveQuotes(contentType?.Boundary ?? default);
+        if (contentType?.MediaType.Equals("multipart/mixed", StringComparison.OrdinalIgnoreCase) != true
+            || requestBoundary.Length == 0)
         {
             context.Response.StatusCode = StatusCodes.Status400BadRequest;
             return;
@@ -46,7 +47,7 @@ internal sealed class BatchMiddleware(RequestDelegate next, BatchMiddlewareOptio
         var start = new BatchStartContext { Request = context.Request };
         await options.Events.BatchStartAsync(start, cancel);
 
-        var reader = new MultipartReader(HeaderUtilities.RemoveQuotes(contentType.Boundary).Value!, context.Request.Body);
+        var reader = new MultipartReader(requestBoundary.Value!, context.Request.Body);
         var boundary = "batch_" + Guid.NewGuid();
         context.Response.StatusCode = StatusCodes.Status200OK;
         context.Response.ContentType = $"multipart/batch; boundary={boundary}";
