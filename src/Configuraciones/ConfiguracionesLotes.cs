@@ -6,6 +6,7 @@ using Asp.Versioning;
 using HttpBatchHandler;
 using HttpBatchHandler.Events;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Features;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -107,8 +108,8 @@ namespace Dalrazo.Configuraciones
         {
             /// <summary>
             /// Captures the outer request's Authorization header and API versioning feature once so
-            /// every sub-request can reuse them. If no versioning feature is present, no state is
-            /// stored and sub-requests get neither value.
+            /// every sub-request can reuse them. The versioning feature is created when the outer
+            /// request does not hold it yet.
             /// </summary>
             public override Task BatchStartAsync(
                 BatchStartContext p_contexto,
@@ -121,7 +122,7 @@ namespace Dalrazo.Configuraciones
                 );
 
                 var apiVersioningFeature =
-                    p_contexto.Request.HttpContext.Features.Get<IApiVersioningFeature>();
+                    p_contexto.Request.HttpContext.ApiVersioningFeature;
 
                 if (apiVersioningFeature is not null)
                 {

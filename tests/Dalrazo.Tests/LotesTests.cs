@@ -1,8 +1,13 @@
 using System.Net;
 using System.Net.Http.Headers;
+using System.Security.Claims;
 using System.Text.RegularExpressions;
 using Dalrazo.Configuraciones;
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Authentication.BearerToken;
 using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 
 namespace Dalrazo.Tests;
 
@@ -73,5 +78,20 @@ public class LotesTests
         Assert.Contains("HTTP/1.1 200 OK", await v_respuesta.Content.ReadAsStringAsync());
         Assert.Equal(HttpStatusCode.NotFound, (await v_cliente.PostAsync("/batch", Lote("GET /pedidos/1 HTTP/1.1\r\n\r\n"))).StatusCode);
         Assert.Contains("  /lotes:\n    summary: Solicitudes por lotes\n    description: Realiza multiples solicitudes como una única.\n    post:", await v_cliente.GetStringAsync("/openapi/v1/api.yaml"));
+    }
+
+    [Fact]
+    public async Task CadaPeticionDelLoteRecibeLasCredencialesDelLote()
+    {
+        await using var v_app = await Anfitrion.ApiAsync();
+        var v_bearer = v_app.Services.GetRequiredService<IOptionsMonitor<BearerTokenOptions>>().Get(BearerTokenDefaults.AuthenticationScheme);
+        var v_ticket = new AuthenticationTicket(new ClaimsPrincipal(new ClaimsIdentity([new Claim(ClaimTypes.Name, "Ana")], "prueba")),
+            new AuthenticationProperties { ExpiresUtc = DateTimeOffset.UtcNow.AddMinutes(5) }, BearerTokenDefaults.AuthenticationScheme);
+        var v_peticion = new HttpRequestMessage(HttpMethod.Post, "/batch") { Content = Lote("GET /privado HTTP/1.1\r\n\r\n") };
+        v_peticion.Headers.Authorization = new("Bearer", v_bearer.BearerTokenProtector.Protect(v_ticket));
+
+        var v_respuesta = await v_app.GetTestClient().SendAsync(v_peticion);
+
+        Assert.Contains("HTTP/1.1 200 OK", Partes(await v_respuesta.Content.ReadAsStringAsync()).Single());
     }
 }
