@@ -132,6 +132,15 @@ namespace Dalrazo.Configuraciones
                 p_app.UsaExcepcionesControladas();
             }
 
+            if (!opciones.DeshabilitarCabecerasForwarded)
+            {
+                p_app.UseForwardedHeaders(
+                    scope.ServiceProvider
+                        .GetRequiredService<IOptions<ForwardedHeadersOptions>>()
+                        .Value
+                );
+            }
+
             if (!opciones.DeshabilitarRedireccionHttps)
             {
                 var opcionesHttps = p_app.Services
@@ -149,15 +158,6 @@ namespace Dalrazo.Configuraciones
 
                     p_app.UseHttpsRedirection();
                 }
-            }
-
-            if (!opciones.DeshabilitarCabecerasForwarded)
-            {
-                p_app.UseForwardedHeaders(
-                    scope.ServiceProvider
-                        .GetRequiredService<IOptions<ForwardedHeadersOptions>>()
-                        .Value
-                );
             }
 
             if (!opciones.DeshabilitarFicherosEstatico)

@@ -55,9 +55,9 @@ public static class ConfiguracionesSwagger
     {
         // The version descriptions are read here, when services are registered, so versioning must
         // already be registered; only versions known at this point get a document and a UI
-        // endpoint.
-        var v_serviceProvider = p_builder.Services.BuildServiceProvider();
-        var v_apiVersionDescriptionProvider = v_serviceProvider.GetRequiredService<Asp.Versioning.ApiExplorer.IApiVersionDescriptionProvider>();
+        // endpoint. The container built to read them is disposed when this method returns.
+        using var v_serviceProvider = p_builder.Services.BuildServiceProvider();
+        var v_apiVersionDescriptions = v_serviceProvider.GetRequiredService<Asp.Versioning.ApiExplorer.IApiVersionDescriptionProvider>().ApiVersionDescriptions;
         p_builder.Services.AddSwaggerGen(
             options =>
             {
@@ -79,7 +79,7 @@ public static class ConfiguracionesSwagger
                 }
 
                 // One document per version group, named by its group name, for example "v1".
-                foreach (var description in v_apiVersionDescriptionProvider.ApiVersionDescriptions)
+                foreach (var description in v_apiVersionDescriptions)
                 {
                     options.SwaggerDoc(description.GroupName, new OpenApiInfo
                     {
@@ -162,11 +162,13 @@ public static class ConfiguracionesSwagger
                     options.InjectJavascript(p_opciones.Script);
                 }
 
-                foreach (var description in v_apiVersionDescriptionProvider.ApiVersionDescriptions)
+                foreach (var description in v_apiVersionDescriptions)
                 {
                     // The endpoint URL comes from the same template as the route, so the document
-                    // and the UI stay in step. The label is upper case, for example "V1".
-                    options.SwaggerEndpoint(v_plantilla.Replace("{documentName}", description.GroupName), description.GroupName.ToUpperInvariant());
+                    // and the UI stay in step; it is relative to the UI's page, so one "../" for
+                    // each segment of Prefijo leads back to the root. The label is upper case, for
+                    // example "V1".
+                    options.SwaggerEndpoint(string.Concat(Enumerable.Repeat("../", p_opciones.Prefijo.Split('/', StringSplitOptions.RemoveEmptyEntries).Length)) + v_plantilla.Replace("{documentName}", description.GroupName), description.GroupName.ToUpperInvariant());
                 }
             }
         );

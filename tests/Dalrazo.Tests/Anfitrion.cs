@@ -124,6 +124,30 @@ public class PrivadoController : ControllerBase
     public int Publico() => 2;
 }
 
+/// <summary>
+/// Version 2.0 alone, so only its own documents hold these schemas.
+/// </summary>
+[ApiController, Route("paginas"), Asp.Versioning.ApiVersion("2.0")]
+public class PaginasController : ControllerBase
+{
+    [HttpGet("pedidos")]
+    public Pagina<Pedido> Pedidos() => new();
+
+    [HttpGet("lineas")]
+    public Pagina<Linea> Lineas() => new();
+
+    [HttpGet("info")]
+    public Info DameInfo() => new();
+
+    [HttpGet("otra")]
+    public Otro.Info DameOtra() => new();
+}
+
+public class Pagina<T>
+{
+    public List<T> Elementos { get; set; } = [];
+}
+
 [Esquema("PedidoEsquema")]
 public class Pedido
 {

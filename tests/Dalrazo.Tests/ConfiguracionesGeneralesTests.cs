@@ -12,9 +12,10 @@ namespace Dalrazo.Tests;
 public class ConfiguracionesGeneralesTests
 {
     [Theory]
-    [InlineData(true, HttpStatusCode.OK)]
-    [InlineData(false, HttpStatusCode.TemporaryRedirect)]
-    public async Task ConPermitirHttpSeSirveHttp_YSinElSeRedirigeAHttps(bool p_permitirHttp, HttpStatusCode p_esperado)
+    [InlineData(true, null, HttpStatusCode.OK)]
+    [InlineData(false, null, HttpStatusCode.TemporaryRedirect)]
+    [InlineData(false, "https", HttpStatusCode.OK)]
+    public async Task ConPermitirHttpSeSirveHttp_YSinElSeRedirigeAHttps(bool p_permitirHttp, string? p_protoReenviado, HttpStatusCode p_esperado)
     {
         var v_builder = Anfitrion.Constructor();
         v_builder.Configuration["https_port"] = "443";
@@ -23,10 +24,16 @@ public class ConfiguracionesGeneralesTests
         v_app.ConfiguraMiddlewaresApi(o => o.DeshabilitarSwagger = true);
         await v_app.StartAsync();
 
-        var v_respuesta = await v_app.GetTestClient().GetAsync("/pedidos/1");
+        // A TLS-terminating proxy on this machine forwards plain HTTP with X-Forwarded-Proto.
+        var v_peticion = new HttpRequestMessage(HttpMethod.Get, "/pedidos/1");
+        if (p_protoReenviado != null)
+        {
+            v_peticion.Headers.Add("X-Forwarded-Proto", p_protoReenviado);
+        }
+        var v_respuesta = await v_app.GetTestClient().SendAsync(v_peticion);
 
         Assert.Equal(p_esperado, v_respuesta.StatusCode);
-        Assert.Equal(p_permitirHttp ? null : "https://localhost/pedidos/1", v_respuesta.Headers.Location?.ToString());
+        Assert.Equal(p_esperado == HttpStatusCode.OK ? null : "https://localhost/pedidos/1", v_respuesta.Headers.Location?.ToString());
     }
 
     [Fact]

@@ -37,6 +37,12 @@ public class InyeccionesTests
         Assert.Contains("$ref: '#/components/schemas/LineaContrato'", v_yaml);
         Assert.Contains("$ref: '#/components/schemas/NuevoPedido'", v_yaml);
         Assert.Contains("<title>Mi Api</title>", await v_cliente.GetStringAsync("/docs/index.html"));
+        // Two closed types of one generic, and two same-named types from different namespaces.
+        var v_yamlV2 = await v_cliente.GetStringAsync("/docs/doc/v2/miapi.yaml");
+        Assert.Contains("$ref: '#/components/schemas/PaginaOfPedidoEsquema'", v_yamlV2);
+        Assert.Contains("$ref: '#/components/schemas/PaginaOfLineaContrato'", v_yamlV2);
+        Assert.Contains("$ref: '#/components/schemas/Info'", v_yamlV2);
+        Assert.Contains("$ref: '#/components/schemas/Dalrazo.Tests.Otro.Info'", v_yamlV2);
 
         await using var v_deshabilitada = await Anfitrion.InyeccionAsync(Inyeccion(false), Configuracion());
         Assert.Equal(HttpStatusCode.NotFound, (await v_deshabilitada.GetTestClient().GetAsync("/docs/doc/v1/miapi.yaml")).StatusCode);

@@ -43,6 +43,9 @@ public class VersionadoYSwaggerTests
         Assert.Contains("- url: http://localhost\n", v_yaml);
         Assert.Equal(HttpStatusCode.NotFound, (await v_cliente.GetAsync("/openapi/v1/api.yaml")).StatusCode);
         Assert.Contains("<title>Mi Api</title>", await v_cliente.GetStringAsync("/ui/index.html"));
+        // The UI loads the document from its configured URL, resolved against the UI's page.
+        var v_url = (await v_cliente.GetStringAsync("/ui/index.js")).Split("\"url\":\"")[1].Split('"')[0];
+        Assert.Contains("title: Mi Api", await v_cliente.GetStringAsync(new Uri(new Uri("http://localhost/ui/index.html"), v_url)));
 
         async Task<string> Servidor(params (string, string)[] p_cabeceras)
         {

@@ -373,6 +373,11 @@ public class OpcionesDeInyeccionDeDocumentacion : IOpcionesDeInyeccion, IOpcione
         /// </summary>
         private readonly List<IFiltro> filtros = [];
 
+        /// <summary>
+        /// Tipo de cada nombre de esquema dado por su nombre de tipo.
+        /// </summary>
+        private readonly System.Collections.Concurrent.ConcurrentDictionary<string, Type> esquemas = new();
+
         //ctor
         //-------------------------------------------------
         /// <summary>
@@ -440,8 +445,8 @@ public class OpcionesDeInyeccionDeDocumentacion : IOpcionesDeInyeccion, IOpcione
                 p_opcionesDeSwaggerGen.UseOneOfForPolymorphism();
 
                 //pedimos el IApiVersionDescriptionProvider para poder iterar las versiones del api
-                //y poder documentar cada una de ellas
-                var serviceProvider = p_servicios.BuildServiceProvider();
+                //y poder documentar cada una de ellas; el contenedor se libera al terminar
+                using var serviceProvider = p_servicios.BuildServiceProvider();
                 // GetRequiredService throws unless versioning's API explorer is already in the
                 // collection when Swagger's options are built. So versioning must be configured
                 // whenever documentation is enabled.
@@ -581,9 +586,15 @@ public class OpcionesDeInyeccionDeDocumentacion : IOpcionesDeInyeccion, IOpcione
                 return nombre;
             }
 
-            // Type.Name has no namespace or generic arguments. List<int> and List<string> both
-            // give "List`1", so same-named types need an explicit name.
-            return p_tipo.Name;
+            // A closed generic is named after its arguments, so Pagina<Pedido> gives
+            // "PaginaOfPedido" and Pagina<Linea> "PaginaOfLinea".
+            var v_nombre = p_tipo.IsConstructedGenericType
+                ? $"{p_tipo.Name.Split('`')[0]}Of{string.Join("And", p_tipo.GetGenericArguments().Select(NombreDeEsquema))}"
+                : p_tipo.Name;
+
+            // The first type to take a name keeps it; a same-named type from another namespace
+            // gets its namespace in front.
+            return esquemas.GetOrAdd(v_nombre, p_tipo) == p_tipo ? v_nombre : $"{p_tipo.Namespace}.{v_nombre}";
         }
         
         /// <summary>

@@ -58,11 +58,11 @@ public class FiltroDeCabeceraDeRespuesta : IOperationFilter
 
         if (p_tipo == typeof(DateTime))
         {
-            return new OpenApiSchema { Type = JsonSchemaType.String, Format = "datetime" };
+            return new OpenApiSchema { Type = JsonSchemaType.String, Format = "date-time" };
         }
         if(p_tipo == typeof(DateTime?))
         {
-            return new OpenApiSchema { Type = JsonSchemaType.String|JsonSchemaType.Null, Format = "datetime" };
+            return new OpenApiSchema { Type = JsonSchemaType.String|JsonSchemaType.Null, Format = "date-time" };
         }
         
         if (p_tipo == typeof(bool))
@@ -129,14 +129,15 @@ public class FiltroDeCabeceraDeRespuesta : IOperationFilter
         }
 
         // Any IEnumerable, string excepted because it is handled above, becomes an array whose
-        // item schema is built from the element type of its first generic IEnumerable<> interface.
+        // item schema is built from the element type of its first generic IEnumerable<> interface,
+        // or from object when it has none.
         if (typeof(System.Collections.IEnumerable).IsAssignableFrom(p_tipo))
         {
             Type? v_tipoBase = p_tipo.GetInterfaces()
                 .Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>))
                 .Select(i => i.GetGenericArguments()[0])
                 .FirstOrDefault();
-            return new OpenApiSchema { Type = JsonSchemaType.Array, Items = DameSchemaOpenApi(v_tipoBase) };
+            return new OpenApiSchema { Type = JsonSchemaType.Array, Items = DameSchemaOpenApi(v_tipoBase ?? typeof(object)) };
         }
 
         // Every other type is described as an object whose properties are built recursively from

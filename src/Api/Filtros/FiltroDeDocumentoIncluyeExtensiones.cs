@@ -20,17 +20,17 @@ public class FiltroDeDocumentoIncluyeExtensiones: IDocumentFilter
                 
                 Type v_tipoControlador = v_metodo.DeclaringType!;
                 IEnumerable<ExtensionOpenApiAttribute>? v_extensiones = v_tipoControlador.GetCustomAttributes<ExtensionOpenApiAttribute>();
+                // Path keys in the document start with "/", while RelativePath has no leading
+                // slash, so one is added before the lookup.
+                if (v_descripcionRuta != null && !string.IsNullOrEmpty(v_descripcionRuta.Descripcion) && p_documento.Paths.TryGetValue("/"+v_description.RelativePath, out var pathItem))
+                {
+                    pathItem.Description = v_descripcionRuta.Descripcion;
+                }
+
                 // The controller check keeps the Substring below from running on a name shorter
                 // than the suffix.
                 if (v_extensiones.Any() && v_tipoControlador.Name.EndsWith("Controller"))
                 {
-                    // Path keys in the document start with "/", while RelativePath has no leading
-                    // slash, so one is added before the lookup.
-                    if (v_descripcionRuta != null && !string.IsNullOrEmpty(v_descripcionRuta.Descripcion) && p_documento.Paths.TryGetValue("/"+v_description.RelativePath, out var pathItem))
-                    {
-                        pathItem.Description = v_descripcionRuta.Descripcion;
-                    }
-                    
                     // The tag name is the controller name with "Controller" removed, for example
                     // PedidosController becomes Pedidos.
                     String v_nombre = v_tipoControlador.Name.Substring(0,v_tipoControlador.Name.Length - "Controller".Length);
