@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Http;
 using Microsoft.OpenApi;
 using Swashbuckle.AspNetCore.SwaggerGen;
 
@@ -15,7 +16,7 @@ namespace Dalrazo.Api.Filtros
 	{
 		public void Apply(OpenApiOperation p_operacion, OperationFilterContext p_contexto)
 		{
-			if (!ApiDescriptionExtensions.TryGetMethodInfo(p_contexto.ApiDescription, out var v_info) || v_info is null)
+			if (!p_contexto.ApiDescription.TryGetMethodInfo(out var v_info) || v_info is null)
 			{
 				return;
 			}
@@ -40,16 +41,16 @@ namespace Dalrazo.Api.Filtros
 			}
 			// Existing 401/403 entries keep their descriptions, and Add would throw on a duplicate
 			// key.
-			if (!p_operacion.Responses.Any((KeyValuePair<string, IOpenApiResponse> r) => r.Key == 401.ToString()))
+			if (!p_operacion.Responses.Any(r => r.Key == StatusCodes.Status401Unauthorized.ToString()))
 			{
-				p_operacion.Responses.Add(401.ToString(), new OpenApiResponse
+				p_operacion.Responses.Add(StatusCodes.Status401Unauthorized.ToString(), new OpenApiResponse
 				{
 					Description = "No autorizado"
 				});
 			}
-			if (!p_operacion.Responses.Any((KeyValuePair<string, IOpenApiResponse> r) => r.Key == 403.ToString()))
+			if (!p_operacion.Responses.Any(r => r.Key == StatusCodes.Status403Forbidden.ToString()))
 			{
-				p_operacion.Responses.Add(403.ToString(), new OpenApiResponse
+				p_operacion.Responses.Add(StatusCodes.Status403Forbidden.ToString(), new OpenApiResponse
 				{
 					Description = "Prohibido"
 				});
