@@ -46,12 +46,12 @@ namespace Dalrazo.Api.Configuraciones
 				// Example: Titulo "Mi Api" gives "doc/{documentName}/miapi.yaml". A null Titulo
 				// throws here.
 				string v_plantilla = "doc/{documentName}/" + p_opcionesDeDocumentacion.Titulo.Replace(" ", "").ToLower() + ".yaml";
-				SwaggerBuilderExtensions.UseSwagger(app, delegate (SwaggerOptions p_opciones)
+				app.UseSwagger(p_opciones =>
 				{
 					// With RutaUI "docs", the document for group "v1" is served at
 					// "docs/doc/v1/miapi.yaml".
 					p_opciones.RouteTemplate = (string.IsNullOrEmpty(p_opcionesDeDocumentacion.RutaUI) ? v_plantilla : (p_opcionesDeDocumentacion.RutaUI + "/" + v_plantilla));
-					p_opciones.PreSerializeFilters.Add(delegate (OpenApiDocument p_documento, HttpRequest p_peticionHttp)
+					p_opciones.PreSerializeFilters.Add((p_documento, p_peticionHttp) =>
 					{
 						// Servers are rebuilt on every request so that calls made from the UI go
 						// to the base URL the request came in on.
@@ -65,31 +65,31 @@ namespace Dalrazo.Api.Configuraciones
 						};
 					});
 				});
-				SwaggerUIBuilderExtensions.UseSwaggerUI(app, delegate (SwaggerUIOptions p_opciones)
+				app.UseSwaggerUI(p_opciones =>
 				{
 					foreach (ApiVersionDescription v_descripcion in p_proveedorDeVersion.ApiVersionDescriptions)
 					{
 						string v_grupo = v_descripcion.GroupName;
 						// The URL is relative to the UI page at RutaUI, so it resolves to the
 						// route template above. Example: group "v1" is labelled "V1".
-						SwaggerUIOptionsExtensions.SwaggerEndpoint(p_opciones, v_plantilla.Replace("{documentName}", v_grupo), v_grupo.ToUpperInvariant());
+						p_opciones.SwaggerEndpoint(v_plantilla.Replace("{documentName}", v_grupo), v_grupo.ToUpperInvariant());
 					}
 					// Must match the prefix used in RouteTemplate, or the relative endpoint URLs
 					// stop resolving.
 					p_opciones.RoutePrefix = p_opcionesDeDocumentacion.RutaUI;
 					p_opciones.DocumentTitle = p_opcionesDeDocumentacion.Titulo;
-					SwaggerUIOptionsExtensions.DisplayRequestDuration(p_opciones);
-					SwaggerUIOptionsExtensions.EnableDeepLinking(p_opciones);
-					SwaggerUIOptionsExtensions.EnableFilter(p_opciones);
-					SwaggerUIOptionsExtensions.ShowCommonExtensions(p_opciones);
-					SwaggerUIOptionsExtensions.EnableValidator(p_opciones, "https://online.swagger.io/validator");
+					p_opciones.DisplayRequestDuration();
+					p_opciones.EnableDeepLinking();
+					p_opciones.EnableFilter();
+					p_opciones.ShowCommonExtensions();
+					p_opciones.EnableValidator("https://online.swagger.io/validator");
 					if (!string.IsNullOrEmpty(css))
 					{
-						SwaggerUIOptionsExtensions.InjectStylesheet(p_opciones, css);
+						p_opciones.InjectStylesheet(css);
 					}
 					if (!string.IsNullOrEmpty(script))
 					{
-						SwaggerUIOptionsExtensions.InjectJavascript(p_opciones, script);
+						p_opciones.InjectJavascript(script);
 					}
 				});
 			}
