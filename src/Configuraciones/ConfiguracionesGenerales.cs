@@ -8,7 +8,6 @@ using Dalrazo.Mvc.Servicios.Logs;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
-using HttpServiceCollectionExtensions = Microsoft.Extensions.DependencyInjection.HttpServiceCollectionExtensions;
 
 namespace Dalrazo.Configuraciones
 {
@@ -57,7 +56,7 @@ namespace Dalrazo.Configuraciones
 
             p_builder.Services.AddEndpointsApiExplorer();
 
-            HttpServiceCollectionExtensions.AddHttpContextAccessor(p_builder.Services);
+            p_builder.Services.AddHttpContextAccessor();
 
             // Exposes the current HttpContext as a scoped service. The null-forgiving operator
             // hides that resolving it outside a request yields null.

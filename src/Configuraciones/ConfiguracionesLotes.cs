@@ -194,7 +194,6 @@ namespace Dalrazo.Configuraciones
             {
                 if (
                     p_contexto.Request.HttpContext.Features.Get<IServiceProvidersFeature>()
-                        as RequestServicesFeature
                     is RequestServicesFeature servicesFeature
                 )
                 {

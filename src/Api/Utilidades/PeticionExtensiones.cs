@@ -18,7 +18,7 @@ public static class PeticionExtensiones
         // Host without its port. The port comes from the Host value when it has one, or else from
         // the scheme's default.
         var v_host = req.Host.ToString().Split(":")[0];
-        var v_scheme = req.Scheme.ToString();
+        var v_scheme = req.Scheme;
         var v_puerto = req.Host.ToString().Contains(":") ? req.Host.ToString().Split(":")[1] : v_scheme == "https" ? "443" : "80";
         bool v_tieneHeaders = false;
 
