@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using Asp.Versioning.ApiExplorer;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using Microsoft.OpenApi;
 using Dalrazo.Api.Utilidades;
 using Dalrazo.Inyecciones.Configuraciones;
-using Swashbuckle.AspNetCore.Swagger;
-using Swashbuckle.AspNetCore.SwaggerUI;
 
 namespace Dalrazo.Api.Configuraciones
 {
